@@ -6,19 +6,13 @@ using System.Transactions;
 using Fensanix.Foundation.Data.DatabaseDatatypes;
 using Fensanix.Foundation.Data.Sbo;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects;
-using Fensanix.Foundation.Data.Sbo.BusinessObjects.Queries;
 using Fensanix.Foundation.Data.Sbo.Enums;
 using Fensanix.Foundation.Diagnostics;
-using Fensanix.Foundation.Common.Collections.Generic;
-using Fensanix.Foundation.Common.API;
 using Fensanix.Foundation.Data.Sbo.Providers;
 using Fensanix.Sbo.Logex.Data.Providers;
 using Fensanix.Foundation.Reflection;
-using Fensanix.Foundation.Data.BusinessObjects;
 using Fensanix.Foundation.Data.Sbo.BusinessObjects.Definitions;
-using Fensanix.Foundation.Data.Sbo.BusinessObjects.Definitions.UserFields;
 using Fensanix.Foundation.Data.Sbo.Providers.Generics;
-using Fensanix.Foundation.Data.Sbo.Providers.Attributes;
 using Fensanix.Foundation.Resources;
 using Fensanix.Foundation.Data.Sbo.Utilities;
 using Fensanix.Sbo.Logex.Data.BusinessObjects;
@@ -46,6 +40,12 @@ namespace AddUpdateScript
             {
                 // Only warnings and errors reach the console.
                 LogProvider.SetConsoleAppender("WARN");
+
+                // The connection string can be given as the first argument.
+                if (args.Length > 0)
+                {
+                    CONNECTION_STRING = args[0];
+                }
 
                 Execute();
             }
