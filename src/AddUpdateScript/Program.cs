@@ -205,7 +205,7 @@ namespace AddUpdateScript
         }
         
         /// <summary>
-        /// View scripts pass through PreprocessSqlScript so database tags and HANA rewrites apply.
+        /// View scripts pass through PreprocessSqlScript so database tags apply, and the HANA rewrites on HANA.
         /// </summary>
         private static void RunViewSqlScript(string viewScript, PmxDbConnection conn)
         {
@@ -299,11 +299,6 @@ namespace AddUpdateScript
                     serverType = "MSSQL";
                     break;
             }
-
-            // This overrides the switch above, so HANA tag selection and rewriting always apply,
-            // whatever the server type.
-            serverType = "HANA";
-            query = query.Replace("{DB-SCHEMA}", "\"" + conn.ConnectionStringObject.CompanyDBSchema.SchemaName + "\"");
 
             //process tags, that select which part of the script to use based on teh DB type
             int begin = query.IndexOf(BEGIN_DB_TAG);

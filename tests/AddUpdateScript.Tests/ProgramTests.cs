@@ -107,6 +107,17 @@ namespace AddUpdateScript.Tests
         }
 
         [Fact]
+        public void KeepsOnlyTheMssqlPartOfAViewScriptOnMssql()
+        {
+            object script = Type.GetType("AddUpdateScript.Program, AddUpdateScript")
+                .GetMethod("PreprocessSqlScript", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { "SELECT ISNULL(@Code, '')--<?DB:MSSQL FROM A--?>--<?DB:HANA FROM DUMMY--?>",
+                    new Fensanix.Foundation.Data.Sbo.PmxDbConnection(ConnectionString("AddUpdateScriptTest")) });
+
+            Assert.Equal("SELECT ISNULL(@Code, '') FROM A", script);
+        }
+
+        [Fact]
         public void LogsTheErrorWhenTheCompanyDatabaseIsMissing()
         {
             string output = RunMain(ConnectionString("AddUpdateScriptMissing"));
