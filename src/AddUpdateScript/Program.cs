@@ -265,7 +265,6 @@ namespace AddUpdateScript
                 if (rt != null)
                 {
                     rt.Dispose();
-                    rt = null;
                 }
             }
         }
@@ -333,7 +332,6 @@ namespace AddUpdateScript
                     end = begin;
                 }
 
-                // Searching from the start could match the same tag again and loop forever.
                 begin = query.IndexOf(BEGIN_DB_TAG, end); //we must not search from the beginning, because it could result in an infinite loop
             }
 
@@ -348,7 +346,7 @@ namespace AddUpdateScript
                 {
                     // The text in brackets is kept unchanged, so only the function name is swapped
                     // and the brackets still match.
-                    int contentBegin = isnull + ("ISNULL(").Length;
+                    int contentBegin = isnull + "ISNULL(".Length;
                     query = query.Substring(0, isnull) + "IFNULL(" + query.Substring(contentBegin);
 
                     // Starts after the new name so IFNULL( is never matched again.
