@@ -68,7 +68,7 @@ namespace AddUpdateScript
             #region SboConnection
             // The registration runs inside one transaction scope and is only kept if
             // scope.Complete is reached.
-            using (System.Transactions.TransactionScope scope = PmxDbConnection.GetNewTransactionScope())
+            using (TransactionScope scope = PmxDbConnection.GetNewTransactionScope())
             {
                 using (SboConnection conn = new SboConnection(CONNECTION_STRING))
                 {
@@ -90,7 +90,7 @@ namespace AddUpdateScript
             #endregion
 
             #region PmxDbConnectionHana
-            using (System.Transactions.TransactionScope scope = PmxDbConnection.GetNewTransactionScope())
+            using (TransactionScope scope = PmxDbConnection.GetNewTransactionScope())
             {
                 using (PmxDbConnectionHana pmxConn = new PmxDbConnectionHana(CONNECTION_STRING))
                 {
