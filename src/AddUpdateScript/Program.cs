@@ -28,7 +28,7 @@ namespace AddUpdateScript
     {
         #region Data
 
-        private static string CONNECTION_STRING = @"Server=dbserver.example;CompanyDB=SBODemo_US_64;ExtraDb=PMX_SBODemo_US_64;UseTrusted=False;DbUserName=sa;DbPassword=<db-password>;UserName=manager;Password=<password>;Pooling=True;MinPoolSize=2;MaxPoolSize=10;ServerType=MSSQL2008;DBCultureInfo=en-US;LicenseServer=localhost:30000";
+        private static string s_connectionString = @"Server=dbserver.example;CompanyDB=SBODemo_US_64;ExtraDb=PMX_SBODemo_US_64;UseTrusted=False;DbUserName=sa;DbPassword=<db-password>;UserName=manager;Password=<password>;Pooling=True;MinPoolSize=2;MaxPoolSize=10;ServerType=MSSQL2008;DBCultureInfo=en-US;LicenseServer=localhost:30000";
 
         private static readonly ILog s_log = LogProvider.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -44,7 +44,7 @@ namespace AddUpdateScript
                 // The connection string can be given as the first argument.
                 if (args.Length > 0)
                 {
-                    CONNECTION_STRING = args[0];
+                    s_connectionString = args[0];
                 }
 
                 Execute();
@@ -70,7 +70,7 @@ namespace AddUpdateScript
             // scope.Complete is reached.
             using (TransactionScope scope = PmxDbConnection.GetNewTransactionScope())
             {
-                using (SboConnection conn = new SboConnection(CONNECTION_STRING))
+                using (SboConnection conn = new SboConnection(s_connectionString))
                 {
                     conn.Open();
 
@@ -92,7 +92,7 @@ namespace AddUpdateScript
             #region PmxDbConnectionHana
             using (TransactionScope scope = PmxDbConnection.GetNewTransactionScope())
             {
-                using (PmxDbConnectionHana pmxConn = new PmxDbConnectionHana(CONNECTION_STRING))
+                using (PmxDbConnectionHana pmxConn = new PmxDbConnectionHana(s_connectionString))
                 {
                     Console.WriteLine("Connection is open to database");
 
